@@ -159,6 +159,7 @@ internal unsafe partial class Module1
         Sysstr2WString((tWString*)e, text);
     }
 
+    // Makes e, new or destroyed, hold a copy of the .NET string.
     internal static void Sysstr2WString(tWString* e, string sysstr_stValue)
     {
         *(int*)e = sysstr_stValue == null ? 0 : sysstr_stValue.Length;
