@@ -20,7 +20,7 @@ namespace FastReport.Export
 
         internal static string Xml(IEnumerable<string[]> lines, string row, string cell)
         {
-            return string.Concat(lines.Select(line => "<" + row + ">" + string.Concat(line.Select(text => string.Format(cell, SecurityElement.Escape(text)))) + "</" + row.Split(' ')[0] + ">\n"));
+            return string.Concat(lines.Select(line => "<" + row + ">" + string.Concat(line.Select(text => string.Format(cell, SecurityElement.Escape(text)))) + "</" + row + ">\n"));
         }
 
         /// <summary>
