@@ -72,6 +72,7 @@ public unsafe class ModuleTests
         Assert.False(PrintFile(file, "NoSuchPrinter", false));
         Assert.False(PrintFile(TempFile(".txt"), "PDF", false));
         Assert.False(PrintImage(file, "NoSuchPrinter"));
+        Assert.False(PrintImage(TempFile(".png"), "PDF"));
     }
 
     [Fact]

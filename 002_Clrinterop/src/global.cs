@@ -287,6 +287,10 @@ unsafe class XPrintImage
         }
         catch (Exception)
         {
+            // A missing or unreadable image cancels the job; the error reaches PrintImage, which
+            // returns false.
+            e.Cancel = true;
+            throw;
         }
         return ;
     }
@@ -334,6 +338,7 @@ unsafe class XPrintFile
             finally
             {
                 this.m_StreamToPrint.Close();
+                this.m_PrintFont?.Dispose();
             }
             
             return true;

@@ -131,7 +131,7 @@ namespace SWFastReportNet
             if (string.IsNullOrEmpty(stCols))
                 return;
 
-            string[] ColList = stCols.Split(new[] { "\n" },StringSplitOptions.RemoveEmptyEntries);
+            string[] ColList = stCols.Split(new[] { "\r\n", "\n" },StringSplitOptions.RemoveEmptyEntries);
 
             if (ColList.Count() < 1)
                 return;
@@ -482,10 +482,11 @@ namespace SWFastReportNet
                                 _Report.SavePrepared(stFileName);
                                 break;
                         }
-                    }
 
-                    // Data is cleared only after a successful export; after an exception it stays.
-                    Clear();
+                        // Data is cleared only after a successful export; after a failed Prepare or an
+                        // exception it stays.
+                        Clear();
+                    }
                 }
                 catch (Exception)
                 {
