@@ -128,7 +128,7 @@ internal unsafe partial class Module1
         return (sbyte*)Marshal.AllocHGlobal((IntPtr)(long)byteCount);
     }
 
-    internal static void uj(sbyte* p)
+    internal static void FreeArray(sbyte* p)
     {
         Marshal.FreeHGlobal((IntPtr)p);
     }
@@ -140,22 +140,22 @@ internal unsafe partial class Module1
     }
 
     // tWString: length at offset 0, text pointer at offset 8.
-    internal static char* uc(sbyte* e)
+    internal static char* WString_GetText(sbyte* e)
     {
         return *(char**)(e + 8);
     }
 
-    internal static void ul(sbyte* e)
+    internal static void WString_Destroy(sbyte* e)
     {
-        uj(*(sbyte**)(e + 8));
+        FreeArray(*(sbyte**)(e + 8));
         *(int*)e = 0;
         *(char**)(e + 8) = null;
     }
 
-    internal static void uk(sbyte* e, sbyte* o)
+    internal static void WString_CopyFrom(sbyte* e, sbyte* o)
     {
-        string text = new string(uc(o));
-        ul(e);
+        string text = new string(WString_GetText(o));
+        WString_Destroy(e);
         Sysstr2WString((tWString*)e, text);
     }
 

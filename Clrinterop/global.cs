@@ -26,7 +26,7 @@ internal unsafe struct tWString
     public static void CopyFrom(tWString* e, tWString* o)
     {
         
-        Module1.uk(e== null? null : ((sbyte*)e), o == null ? null : ((sbyte*)o));
+        Module1.WString_CopyFrom(e== null? null : ((sbyte*)e), o == null ? null : ((sbyte*)o));
         return ;
     }
     
@@ -34,7 +34,7 @@ internal unsafe struct tWString
     public static void Destroy(tWString* e)
     {
         
-        Module1.ul(e == null ? null : ((sbyte*)e));
+        Module1.WString_Destroy(e == null ? null : ((sbyte*)e));
         return ;
     }
 
@@ -103,14 +103,14 @@ namespace Clr.interop
         private unsafe void ReleaseBuffer()
         {
             
-            Module1.uj(this._ptr);
+            Module1.FreeArray(this._ptr);
             return ;
         }
 
         private unsafe void ReleaseBufferOnFinalize()
         { 
             
-            Module1.uj(this._ptr);
+            Module1.FreeArray(this._ptr);
             return ;
         }
         
@@ -122,7 +122,7 @@ namespace Clr.interop
             
             if (disposing)
             {
-                Module1.uj(this._ptr);
+                Module1.FreeArray(this._ptr);
             }
             else
             {
@@ -253,8 +253,8 @@ unsafe class XPrintImage
     {
         try
         {
-            string value = new string(Module1.uc((sbyte*)stPrinterName));
-            XPrintImage.m_stImageName = new string(Module1.uc((sbyte*)stImageName));
+            string value = new string(Module1.WString_GetText((sbyte*)stPrinterName));
+            XPrintImage.m_stImageName = new string(Module1.WString_GetText((sbyte*)stImageName));
             PrintDocument printDocument = new PrintDocument();
             printDocument.PrintPage += new PrintPageEventHandler(this.PrintPage);
             if (!string.IsNullOrEmpty(value))
@@ -309,7 +309,7 @@ unsafe class XPrintFile
     {
         try
         {
-            string value = new string(Module1.uc((sbyte*)stPrinterName));
+            string value = new string(Module1.WString_GetText((sbyte*)stPrinterName));
             Encoding encoding;
             if (bOEM)
             {
@@ -319,7 +319,7 @@ unsafe class XPrintFile
             {
                 encoding = Encoding.GetEncoding(1251);
             }
-            this.m_StreamToPrint = new StreamReader(new string(Module1.uc((sbyte*)stFileName)), encoding);
+            this.m_StreamToPrint = new StreamReader(new string(Module1.WString_GetText((sbyte*)stFileName)), encoding);
             try
             {
                 this.m_PrintFont = new Font("Arial", 10f);

@@ -85,9 +85,9 @@ public unsafe class ModuleTests
         tWString.Destroy(&original);
         Assert.Equal(0u, Module1.Len(&original));
         Assert.Equal(6u, Module1.Len(&copy));
-        Assert.Equal("Привет", new string(Module1.uc((sbyte*)&copy)));
+        Assert.Equal("Привет", new string(Module1.WString_GetText((sbyte*)&copy)));
         tWString.Destroy(&copy);
-        Assert.Equal("", new string(Module1.uc((sbyte*)&copy)));
+        Assert.Equal("", new string(Module1.WString_GetText((sbyte*)&copy)));
     }
 
     [Fact]
@@ -155,7 +155,7 @@ public unsafe class ModuleTests
         char* text = Module1.Sysstr2WChar("Текст");
         Assert.Equal("Текст", new string(text));
         Assert.Equal('\0', text[5]);
-        Module1.uj((sbyte*)text);
+        Module1.FreeArray((sbyte*)text);
         Assert.True(Module1.Sysstr2WChar("") == null);
         Assert.True(Module1.Sysstr2WChar(null) == null);
     }
