@@ -389,7 +389,7 @@ unsafe class XPrintFile
 
 
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal class ModuleUninitializer : Stack
     {

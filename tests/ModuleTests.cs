@@ -120,7 +120,7 @@ public unsafe class ModuleTests
     private static void AddHandler()
     {
         string file = (string)AppDomain.CurrentDomain.GetData("file");
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler((sender, e) => File.WriteAllText(file, "unloaded"));
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler((sender, e) => File.WriteAllText(file, "unloaded"));
     }
 
     [Fact]
