@@ -26,16 +26,14 @@ internal unsafe struct tWString
     public static void CopyFrom(tWString* e, tWString* o)
     {
         
-        Module1.WString_CopyFrom(e== null? null : ((sbyte*)e), o == null ? null : ((sbyte*)o));
-        return ;
+        Module1.WString_CopyFrom((sbyte*)e, (sbyte*)o);
     }
     
     [SpecialName]
     public static void Destroy(tWString* e)
     {
         
-        Module1.WString_Destroy(e == null ? null : ((sbyte*)e));
-        return ;
+        Module1.WString_Destroy((sbyte*)e);
     }
 
 }
@@ -71,7 +69,6 @@ namespace Clr.interop
                     disposable.Dispose();
                 }
             }
-            return ;
         }
         
         
@@ -82,7 +79,6 @@ namespace Clr.interop
             {
                 this.DisposeCleanUpList();
             }
-            return;
         }
         
         public void Dispose()
@@ -90,7 +86,6 @@ namespace Clr.interop
             
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            return ;
         }
 
         internal readonly LinkedList<object> _clean_up_list = new LinkedList<object>();
@@ -104,14 +99,12 @@ namespace Clr.interop
         {
             
             Module1.FreeArray(this._ptr);
-            return ;
         }
 
         private unsafe void ReleaseBufferOnFinalize()
         { 
             
             Module1.FreeArray(this._ptr);
-            return ;
         }
         
         
@@ -128,7 +121,6 @@ namespace Clr.interop
             {
                 this.ReleaseBufferOnFinalize();
             }
-            return ;
         }
         
         public void Dispose()
@@ -136,7 +128,6 @@ namespace Clr.interop
             
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            return ;
         }
         
         
@@ -156,10 +147,8 @@ namespace Clr.interop
         public unsafe HGlobalStringMarshaler(char** _to_object, string _from_object)
         {
             
-                IntPtr intPtr = Marshal.StringToHGlobalUni(_from_object);
-
-                this._ip = intPtr;
-                *_to_object = (char*)this._ip.ToPointer();
+            this._ip = Marshal.StringToHGlobalUni(_from_object);
+            *_to_object = (char*)this._ip.ToPointer();
         }
 
         private void FreeString()
@@ -168,7 +157,6 @@ namespace Clr.interop
             {
                 Marshal.FreeHGlobal(this._ip);
             }
-            return ;
         }
         
         private void FreeStringOnFinalize()
@@ -177,7 +165,6 @@ namespace Clr.interop
             {
                 Marshal.FreeHGlobal(this._ip);
             }
-            return ;
         }
         
         
@@ -197,7 +184,6 @@ namespace Clr.interop
             {
                 this.FreeStringOnFinalize();
             }
-            return ;
         }
 
         public void Dispose()
@@ -205,7 +191,6 @@ namespace Clr.interop
             
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            return ;
         }
         
         
@@ -232,7 +217,6 @@ namespace std
         [SpecialName]
         public static unsafe void AssignFrom(NativeCppBase* e, NativeCppBase* o)
         {
-            return ;
         }
 
     }
@@ -253,13 +237,13 @@ unsafe class XPrintImage
     {
         try
         {
-            string value = new string(Module1.WString_GetText((sbyte*)stPrinterName));
+            string printerName = new string(Module1.WString_GetText((sbyte*)stPrinterName));
             XPrintImage.m_stImageName = new string(Module1.WString_GetText((sbyte*)stImageName));
             PrintDocument printDocument = new PrintDocument();
             printDocument.PrintPage += new PrintPageEventHandler(this.PrintPage);
-            if (!string.IsNullOrEmpty(value))
+            if (!string.IsNullOrEmpty(printerName))
             {
-                printDocument.PrinterSettings.PrinterName = value;
+                printDocument.PrinterSettings.PrinterName = printerName;
                 if (!printDocument.PrinterSettings.IsValid)
                 {
                     return false;
@@ -278,10 +262,9 @@ unsafe class XPrintImage
     public void PrintPage(object o, PrintPageEventArgs e)
     {
         
-        Image image = null;
         try
         {
-            image = Image.FromFile(XPrintImage.m_stImageName);
+            Image image = Image.FromFile(XPrintImage.m_stImageName);
             e.Graphics.DrawImage(image, new PointF(0f, 0f));
             image.Dispose();
         }
@@ -292,7 +275,6 @@ unsafe class XPrintImage
             e.Cancel = true;
             throw;
         }
-        return ;
     }
     
      
@@ -309,7 +291,7 @@ unsafe class XPrintFile
     {
         try
         {
-            string value = new string(Module1.WString_GetText((sbyte*)stPrinterName));
+            string printerName = new string(Module1.WString_GetText((sbyte*)stPrinterName));
             Encoding encoding;
             if (bOEM)
             {
@@ -325,9 +307,9 @@ unsafe class XPrintFile
                 this.m_PrintFont = new Font("Arial", 10f);
                 PrintDocument printDocument = new PrintDocument();
                 printDocument.PrintPage += new PrintPageEventHandler(this.pd_PrintPage);
-                if (!string.IsNullOrEmpty(value))
+                if (!string.IsNullOrEmpty(printerName))
                 {
-                    printDocument.PrinterSettings.PrinterName = value;
+                    printDocument.PrinterSettings.PrinterName = printerName;
                     if (!printDocument.PrinterSettings.IsValid)
                     {
                         return false;
@@ -356,9 +338,9 @@ unsafe class XPrintFile
         
         float leftMargin = ev.MarginBounds.Left;
         float topMargin = ev.MarginBounds.Top;
-        float pageHeight = (float)ev.MarginBounds.Height;
+        float pageHeight = ev.MarginBounds.Height;
         int count = 0;
-        double linesPerPage = (float)(pageHeight / this.m_PrintFont.GetHeight(ev.Graphics));
+        float linesPerPage = pageHeight / this.m_PrintFont.GetHeight(ev.Graphics);
         if (0.0 < linesPerPage)
         {
             do
@@ -368,11 +350,11 @@ unsafe class XPrintFile
                 {
                     break;
                 }
-                float yPos = (float)((double)this.m_PrintFont.GetHeight(ev.Graphics) * (double)((float)count) + (double)topMargin);
+                float yPos = topMargin + count * this.m_PrintFont.GetHeight(ev.Graphics);
                 ev.Graphics.DrawString(text, this.m_PrintFont, Brushes.Black, leftMargin, yPos, new StringFormat());
                 count++;
             }
-            while ((float)count < linesPerPage);
+            while (count < linesPerPage);
         }
         if (text != null)
         {
@@ -382,7 +364,6 @@ unsafe class XPrintFile
         {
             ev.HasMorePages = false;
         }
-        return ;
     }
 }
 
@@ -443,7 +424,7 @@ namespace CrtImplementationDetails
                 IEnumerator enumerator = GetEnumerator();
                 try {
                     while (enumerator.MoveNext()) {
-                        var handler = ((EventHandler)enumerator.Current);
+                        var handler = (EventHandler)enumerator.Current;
                         handler.Invoke(source, arguments);
                     }
                 } finally {
