@@ -140,29 +140,29 @@ internal unsafe partial class Module1
     }
 
     // tWString: length at offset 0, text pointer at offset 8.
-    internal static char* WString_GetText(sbyte* e)
+    internal static char* WString_GetText(sbyte* source)
     {
-        return *(char**)(e + 8);
+        return *(char**)(source + 8);
     }
 
-    internal static void WString_Destroy(sbyte* e)
+    internal static void WString_Destroy(sbyte* target)
     {
-        FreeArray(*(sbyte**)(e + 8));
-        *(int*)e = 0;
-        *(char**)(e + 8) = null;
+        FreeArray(*(sbyte**)(target + 8));
+        *(int*)target = 0;
+        *(char**)(target + 8) = null;
     }
 
-    internal static void WString_CopyFrom(sbyte* e, sbyte* o)
+    internal static void WString_CopyFrom(sbyte* target, sbyte* source)
     {
-        string text = new string(WString_GetText(o));
-        WString_Destroy(e);
-        Sysstr2WString((tWString*)e, text);
+        string text = new string(WString_GetText(source));
+        WString_Destroy(target);
+        Sysstr2WString((tWString*)target, text);
     }
 
-    // Makes e, new or destroyed, hold a copy of the .NET string.
-    internal static void Sysstr2WString(tWString* e, string sysstr_stValue)
+    // Makes target, new or destroyed, hold a copy of the .NET string.
+    internal static void Sysstr2WString(tWString* target, string sysstr_stValue)
     {
-        *(int*)e = sysstr_stValue == null ? 0 : sysstr_stValue.Length;
-        *(char**)((sbyte*)e + 8) = Sysstr2WChar(sysstr_stValue);
+        *(int*)target = sysstr_stValue == null ? 0 : sysstr_stValue.Length;
+        *(char**)((sbyte*)target + 8) = Sysstr2WChar(sysstr_stValue);
     }
 }

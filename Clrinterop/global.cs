@@ -23,17 +23,17 @@ internal unsafe struct tWString
     
     
     [SpecialName]
-    public static void CopyFrom(tWString* e, tWString* o)
+    public static void CopyFrom(tWString* target, tWString* source)
     {
         
-        Module1.WString_CopyFrom((sbyte*)e, (sbyte*)o);
+        Module1.WString_CopyFrom((sbyte*)target, (sbyte*)source);
     }
     
     [SpecialName]
-    public static void Destroy(tWString* e)
+    public static void Destroy(tWString* target)
     {
         
-        Module1.WString_Destroy((sbyte*)e);
+        Module1.WString_Destroy((sbyte*)target);
     }
 
 }
@@ -215,7 +215,7 @@ namespace std
     {
         
         [SpecialName]
-        public static unsafe void AssignFrom(NativeCppBase* e, NativeCppBase* o)
+        public static unsafe void AssignFrom(NativeCppBase* target, NativeCppBase* source)
         {
         }
 
