@@ -26,9 +26,9 @@ public class ReportTests
         report.AddParameter("Title", "Остатки", typeof(string));
         report.AddParameter("Year", "2026", typeof(int));
         report.AddDataSetForDesign("Goods", "Name\nQty;dt_integer");
-        report.AddDataSetRow("Goods", new Dictionary<string, object> { { "Name", "Чай" }, { "Qty", "3" } });
+        report.AddDataSetRow("Goods", Row("Name", "Чай", "Qty", "3"));
         report.AddDataSet("Stores", new[] { "City" }, new[] { typeof(string) });
-        report.AddDataSetRow("Stores", new Dictionary<string, object> { { "City", "Москва" } });
+        report.AddDataSetRow("Stores", Row("City", "Москва"));
         return report;
     }
 
